@@ -30,6 +30,7 @@ namespace CodePlex.SharePointInstaller
                 if (file.Exists)
                 {
                     this.AppPackage = GetPackage(fileName);
+                    this.IsValid = this.AppPackage.ProductId != Guid.Empty;
                 }
             }
         }

@@ -41,7 +41,7 @@ namespace Prirador.InfoPath.CovertingApp.Converting
             camlQuery.ViewXml = string.Format("<View><ViewFields><FieldRef Name='{0}'/><FieldRef Name='{1}' /><FieldRef Name='{2}' /><FieldRef Name='{3}' /><FieldRef Name='ID' /></ViewFields></View>",
                                                                                     SourceFieldName,     DestinationFieldName,    AddinInfoFieldName,      LogInfoFieldName);
             
-            var collection = list.GetItems(new CamlQuery());
+            var collection = list.GetItems(camlQuery);
 
             context.Load(collection);
             context.ExecuteQuery();

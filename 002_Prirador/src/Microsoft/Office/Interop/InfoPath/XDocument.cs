@@ -1,0 +1,10 @@
+namespace Microsoft.Office.Interop.InfoPath
+{
+    using System.Runtime.InteropServices;
+
+    [ComImport, Guid("096CD6A8-0786-11D1-95FA-0080C78EE3BB"), TypeIdentifier]
+    public interface XDocument
+    {
+        View View { [DispId(12)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Microsoft.Office.Interop.InfoPath
+{
+    using System.Runtime.InteropServices;
+
+    [ComImport, Guid("096CD58A-0786-11D1-95FA-0080C78EE3BB"), TypeIdentifier]
+    public interface _Application
+    {
+    }
+}
