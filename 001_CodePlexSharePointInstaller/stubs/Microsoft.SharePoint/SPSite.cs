@@ -122,6 +122,7 @@ namespace Microsoft.SharePoint
         {
             MemoryStream content = new MemoryStream();
             file.CopyTo(content);
+            byte[] bytes = content.ToArray();
             XElement item = this.element.Elements("Item").FirstOrDefault(element => (string)element.Element("File")?.Attribute("Name") == name);
             if (item != null && !overwrite)
             {
@@ -132,12 +133,12 @@ namespace Microsoft.SharePoint
                 item = new XElement("Item");
                 this.element.Add(item);
             }
-            using (ZipArchive package = new ZipArchive(new MemoryStream(content.ToArray())))
+            using (ZipArchive package = new ZipArchive(new MemoryStream(bytes)))
             using (Stream manifest = package.GetEntry("AppManifest.xml").Open())
             {
                 item.SetAttributeValue("AppProductID", new Guid((string)XDocument.Load(manifest).Root.Attribute("ProductID")).ToString("B"));
             }
-            item.SetElementValue("File", Convert.ToBase64String(content.ToArray()));
+            item.SetElementValue("File", Convert.ToBase64String(bytes));
             item.Element("File").SetAttributeValue("Name", name);
             this.webApplication.Save();
             return new SPFile(this.webApplication, item);
