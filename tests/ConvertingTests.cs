@@ -51,31 +51,34 @@ public class ConvertingTests
     public void ConvertingRunLogsFailedTasksAndRemovesSettledOnes()
     {
         Directory.CreateDirectory(Path.Combine(sites, "forms", "Forms"));
-        System.IO.File.WriteAllText(Path.Combine(sites, "forms", "Forms", "with template.xml"),
-            "<?xml version=\"1.0\"?><?mso-infoPathSolution name=\"urn:old\" href=\"http://forms/Templates/missing.xsn\" ?><my:form xmlns:my=\"urn:my\"/>",
-            new UTF8Encoding(true));
+        string form = "<?xml version=\"1.0\"?><?mso-infoPathSolution name=\"urn:old\" href=\"http://forms/Templates/missing.xsn\" ?><my:form xmlns:my=\"urn:my\"/>";
+        System.IO.File.WriteAllText(Path.Combine(sites, "forms", "Forms", "with template.xml"), form, new UTF8Encoding(true));
+        System.IO.File.WriteAllText(Path.Combine(sites, "forms", "Forms", "no bom.xml"), form, new UTF8Encoding(false));
         string listPath = WriteTasksList(
             new XElement("Item", new XAttribute("ID", 1), new XAttribute("SourceURL", "http://forms/Forms/absent.xml"),
                 new XAttribute("DestinationURL", "http://forms/Out/absent.pdf"), new XAttribute("AdditionalInfo", "Print")),
             new XElement("Item", new XAttribute("ID", 2), new XAttribute("SourceURL", "http://forms/Forms/with%20template.xml"),
                 new XAttribute("DestinationURL", "http://forms/Out/t.pdf")),
+            new XElement("Item", new XAttribute("ID", 4), new XAttribute("SourceURL", "http://forms/Forms/no%20bom.xml"),
+                new XAttribute("DestinationURL", "http://forms/Out/n.pdf")),
             new XElement("Item", new XAttribute("ID", 3), new XAttribute("SourceURL", "http://forms/Forms/done.xml"),
                 new XAttribute("LogInfo", "failed before")));
         var convertTasksList = new ConvertTasksList("http://ca:2013/", "DOMAIN", "user", "secret");
 
         var tasks = convertTasksList.GetTasks();
-        Assert.Equal(new[] { 1, 2, 3 }, tasks.Select(task => task.ID));
+        Assert.Equal(new[] { 1, 2, 4, 3 }, tasks.Select(task => task.ID));
         Assert.Equal("http://forms/Out/absent.pdf", tasks[0].DestinationURL);
         Assert.Equal("Print", tasks[0].ViewName);
         Assert.Equal(string.Empty, tasks[1].ViewName);
-        Assert.Equal("failed before", tasks[2].LogInfo);
+        Assert.Equal("failed before", tasks[3].LogInfo);
 
         RunConverting(convertTasksList);
 
         var items = XDocument.Load(listPath).Root.Elements("Item").ToList();
-        Assert.Equal(new[] { "1", "2" }, items.Select(item => item.Attribute("ID").Value));
+        Assert.Equal(new[] { "1", "2", "4" }, items.Select(item => item.Attribute("ID").Value));
         Assert.Contains("absent.xml", items[0].Attribute("LogInfo").Value);
         Assert.Contains("missing.xsn", items[1].Attribute("LogInfo").Value);
+        Assert.Contains("missing.xsn", items[2].Attribute("LogInfo").Value);
     }
 
     [Fact]

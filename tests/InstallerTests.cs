@@ -61,6 +61,7 @@ public class InstallerTests
         Assert.Equal("true", item.Attribute("IsDefaultAppMetadataLocale").Value);
         Assert.Equal("true", item.Attribute("IsAppPackageEnabled").Value);
         Assert.NotEmpty(Convert.FromBase64String(item.Element("File").Value));
+        Assert.Equal("sample.sppkg", item.Element("File").Attribute("Name").Value);
     }
 
     [Fact]

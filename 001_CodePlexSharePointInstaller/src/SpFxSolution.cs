@@ -47,7 +47,7 @@ namespace CodePlex.SharePointInstaller
                     {
                         SPList catalog = GetAppCatalog(site.RootWeb);
 
-                        catalog.RootFolder.Files.Add(this.AppPackage.FileName, this.AppPackage.Stream, true);
+                        catalog.RootFolder.Files.Add(Path.GetFileName(this.AppPackage.FileName), this.AppPackage.Stream, true);
 
                         SPQuery query = new SPQuery();
                         query.Query = "<Where><Eq><FieldRef Name='AppProductID'/><Value Type='Text'>" + this.AppPackage.ProductId.ToString("B") + "</Value></Eq></Where>";
@@ -93,6 +93,8 @@ namespace CodePlex.SharePointInstaller
                             }
                         }
                     }
+
+                    site.Dispose();
                 }
             }
 
@@ -112,10 +114,10 @@ namespace CodePlex.SharePointInstaller
                         var item = catalog.GetItems(query)[0];
 
                         item.File.Delete();
-                        item.Delete();
                     }
 
                     this.AppPackage.Stream.Close();
+                    site.Dispose();
 
                     break;
                 }

@@ -11,7 +11,7 @@ namespace Microsoft.SharePoint
     using System.Xml.Linq;
     using Microsoft.SharePoint.Administration;
 
-    public class SPSite
+    public class SPSite : IDisposable
     {
         internal SPSite(SPWebApplication webApplication, XElement element)
         {
@@ -33,6 +33,11 @@ namespace Microsoft.SharePoint
                 }
                 return new SPWeb(this);
             }
+        }
+
+        // The farm file holds no open handles, so there is nothing to release.
+        public void Dispose()
+        {
         }
     }
 
@@ -118,8 +123,13 @@ namespace Microsoft.SharePoint
         }
 
         // Uploading a package keeps its content and, as SharePoint does, gives its item the ProductID of its AppManifest.xml.
+        // The catalog has no subfolders, so a name with a folder or drive in it is refused.
         internal SPFile AddFile(string name, Stream file, bool overwrite)
         {
+            if (name.IndexOfAny(new[] { '/', '\\', ':' }) >= 0)
+            {
+                throw new ArgumentException("The URL '" + name + "' is invalid. It may refer to a nonexistent file or folder.");
+            }
             MemoryStream content = new MemoryStream();
             file.CopyTo(content);
             byte[] bytes = content.ToArray();
@@ -176,9 +186,10 @@ namespace Microsoft.SharePoint
             this.item = item;
         }
 
+        // In a document library the file and its item go together.
         public void Delete()
         {
-            this.item.Element("File").Remove();
+            this.item.Remove();
             this.webApplication.Save();
         }
     }

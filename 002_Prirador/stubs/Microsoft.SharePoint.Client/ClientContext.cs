@@ -7,7 +7,7 @@ using System.Net;
 
 namespace Microsoft.SharePoint.Client
 {
-    public class ClientContext
+    public class ClientContext : IDisposable
     {
         internal readonly List<Action> Pending = new List<Action>();
 
@@ -37,6 +37,12 @@ namespace Microsoft.SharePoint.Client
             {
                 action();
             }
+        }
+
+        // Drops what was queued and not sent.
+        public void Dispose()
+        {
+            Pending.Clear();
         }
 
         internal string MapPath(string serverRelativeUrl)

@@ -51,7 +51,7 @@ namespace Prirador.InfoPath.CovertingApp.Converting
             doc.LoadXml(GetSourceFormXML());
 
             string inputPath = Path.GetTempFileName();
-            string templateInPath = Path.ChangeExtension(Path.GetTempFileName(), "xsn");
+            string templateInPath = Path.Combine(Path.GetTempPath(), string.Format("{0}.xsn", Guid.NewGuid()));
             try
             {
                 string template = InfoPathUtils.GetInfoPathTemplate(doc);
@@ -164,6 +164,8 @@ namespace Prirador.InfoPath.CovertingApp.Converting
             // LocalPath is passed as the server-relative address, with escapes decoded, so "%20"
             // becomes a space.
             FileInformation fileInfo = Microsoft.SharePoint.Client.File.OpenBinaryDirect(ctx, uri.LocalPath);
+            using (ctx)
+            using (fileInfo.Stream)
             using (MemoryStream tempStream = fileInfo.Stream.ToMemoryStream())
             {
                 using (FileStream fs = new FileStream(outputPath, FileMode.Create, FileAccess.Write))
@@ -183,6 +185,7 @@ namespace Prirador.InfoPath.CovertingApp.Converting
             ctx.Credentials = credentials;
             try
             {
+                using (ctx)
                 using (FileStream fs = new FileStream(resultPath, FileMode.Open))
                 {
                     Uri uri = new Uri(DestinationURL);
@@ -209,6 +212,8 @@ namespace Prirador.InfoPath.CovertingApp.Converting
 
             string response = string.Empty;
 
+            using (ctx)
+            using (fileInfo.Stream)
             using (MemoryStream tempStream = new MemoryStream())
             {
                 byte[] buffer = new byte[65536];
@@ -226,7 +231,7 @@ namespace Prirador.InfoPath.CovertingApp.Converting
                 string preamble = Encoding.UTF8.GetString(Encoding.UTF8.GetPreamble());
                 // Decoding keeps the byte order mark as a leading U+FEFF character, so it is
                 // stripped before the text reaches LoadXml.
-                if (result.StartsWith(preamble))
+                if (result.StartsWith(preamble, StringComparison.Ordinal))
                 {
                     result = result.Remove(0, preamble.Length);
                 }

@@ -6,7 +6,7 @@ namespace Prirador.InfoPath.CovertingApp.Helper
 {
     internal static class Extensions {
         public static string GetDomain(this String login) {
-            return Regex.Match(login, @".*\\").ToString();
+            return Regex.Match(login, @".*(?=\\)").ToString();
         }
 
         public static string GetLogin(this string login) {
