@@ -245,11 +245,5 @@ namespace Microsoft.SharePoint
         {
             this.webApplication.Save();
         }
-
-        public void Delete()
-        {
-            this.element.Remove();
-            this.webApplication.Save();
-        }
     }
 }
