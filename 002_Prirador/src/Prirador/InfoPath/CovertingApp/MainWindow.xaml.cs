@@ -12,7 +12,7 @@ namespace Prirador.InfoPath.CovertingApp
 {
     public partial class MainWindow : Window
     {
-        private System.Windows.Forms.NotifyIcon treyIcon;
+        private System.Windows.Forms.NotifyIcon trayIcon;
 
         private ConvertApplicationState state;
 
@@ -34,21 +34,21 @@ namespace Prirador.InfoPath.CovertingApp
             Title = Title + " " + Assembly.GetExecutingAssembly().GetName().Version.ToString(3);
             state = ConvertApplicationState.offline;
 
-            ToogleState();
+            ToggleState();
         }
 
         private void AddSubscription()
         {
             btnConfigWindow.Click += btnConfigWindow_Click;
-            treyIcon.DoubleClick += OnIconDoubleClick;
-            btnToogleState.Click += btnToogleState_Click;
+            trayIcon.DoubleClick += OnIconDoubleClick;
+            btnToggleState.Click += btnToggleState_Click;
         }
 
         private void InitTrayIcon()
         {
-            treyIcon = new System.Windows.Forms.NotifyIcon();
-            treyIcon.Icon = new System.Drawing.Icon("Icons/VS_logo.ico");
-            treyIcon.Visible = true;
+            trayIcon = new System.Windows.Forms.NotifyIcon();
+            trayIcon.Icon = new System.Drawing.Icon("Icons/VS_logo.ico");
+            trayIcon.Visible = true;
         }
 
         void OnIconDoubleClick(object sender, System.EventArgs args)
@@ -65,7 +65,7 @@ namespace Prirador.InfoPath.CovertingApp
 
         protected override void OnClosed(EventArgs e)
         {
-            treyIcon.Visible = false;
+            trayIcon.Visible = false;
             base.OnClosed(e);
         }
 
@@ -87,20 +87,20 @@ namespace Prirador.InfoPath.CovertingApp
             };
         }
 
-        private void btnToogleState_Click(object sender, RoutedEventArgs e)
+        private void btnToggleState_Click(object sender, RoutedEventArgs e)
         {
             state = state == ConvertApplicationState.online ? ConvertApplicationState.offline : ConvertApplicationState.online;
 
-            ToogleState();
+            ToggleState();
         }
 
-        private void ToogleState()
+        private void ToggleState()
         {
             if (state == ConvertApplicationState.online)
             {
                 if(ValidateConnectData())
                 {
-                    btnToogleState.Content = "Stop";
+                    btnToggleState.Content = "Stop";
                     lblState.Foreground = Brushes.Green;
                     lblState.Content = "online";
                     CreateAndExecuteTimer();
@@ -112,7 +112,7 @@ namespace Prirador.InfoPath.CovertingApp
             }
             else if (state == ConvertApplicationState.offline)
             {
-                btnToogleState.Content = "Start";
+                btnToggleState.Content = "Start";
                 lblState.Foreground = Brushes.Red;
                 lblState.Content = "offline";
                 DestroyTimer();
@@ -197,7 +197,7 @@ namespace Prirador.InfoPath.CovertingApp
 
                     //set the offline state
                     state = ConvertApplicationState.offline;
-                    ToogleState();
+                    ToggleState();
                 }
             }
         }

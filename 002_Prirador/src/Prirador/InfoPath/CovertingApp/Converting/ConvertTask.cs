@@ -62,7 +62,7 @@ namespace Prirador.InfoPath.CovertingApp.Converting
                     // form, so all three stay matched.
                     string formName = string.Format("urn:schemas-microsoft-com:office:infopath:{0}", Guid.NewGuid());
                     DownloadTemplate(template, templateInPath);
-                    ProceesTemplate(templateInPath, formName);
+                    ProcessTemplate(templateInPath, formName);
                     InfoPathUtils.SetInfoPathTemplate(templateInPath, doc);
                     InfoPathUtils.SetInfoPathFormName(formName, doc);
                 }
@@ -94,7 +94,7 @@ namespace Prirador.InfoPath.CovertingApp.Converting
 
 
 
-        private void ProceesTemplate(string path, string formName)
+        private void ProcessTemplate(string path, string formName)
         {
             Validation.NotNullOrEmpty(path, "TemlatePath");
             Validation.NotNullOrEmpty(formName, "FromName");
