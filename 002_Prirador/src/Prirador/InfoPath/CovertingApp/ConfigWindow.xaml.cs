@@ -36,7 +36,7 @@ namespace Prirador.InfoPath.CovertingApp {
         public ConfigWindow() {
             InitializeComponent();
 
-            this.Icon = BitmapFrame.Create(new Uri("Icons/VS_logo.ico", UriKind.RelativeOrAbsolute));
+            this.Icon = BitmapFrame.Create(new Uri(Helper.Constants.IconPath, UriKind.RelativeOrAbsolute));
             this.ResizeMode = ResizeMode.NoResize;
             AddSubscription();
         }

@@ -29,7 +29,7 @@ namespace Prirador.InfoPath.CovertingApp
             InitTrayIcon();
             AddSubscription();
 
-            Icon = BitmapFrame.Create(new Uri("Icons/VS_logo.ico", UriKind.RelativeOrAbsolute));
+            Icon = BitmapFrame.Create(new Uri(Helper.Constants.IconPath, UriKind.RelativeOrAbsolute));
             ResizeMode = System.Windows.ResizeMode.CanMinimize;
             Title = Title + " " + Assembly.GetExecutingAssembly().GetName().Version.ToString(3);
             state = ConvertApplicationState.offline;
@@ -47,7 +47,7 @@ namespace Prirador.InfoPath.CovertingApp
         private void InitTrayIcon()
         {
             trayIcon = new System.Windows.Forms.NotifyIcon();
-            trayIcon.Icon = new System.Drawing.Icon("Icons/VS_logo.ico");
+            trayIcon.Icon = new System.Drawing.Icon(Helper.Constants.IconPath);
             trayIcon.Visible = true;
         }
 
