@@ -162,12 +162,11 @@ namespace CodePlex.SharePointInstaller
                 Uri partUri = PackUriHelper.CreatePartUri(new Uri("/AppManifest.xml", UriKind.Relative));
 
                 PackagePart part = spPackage.GetPart(partUri);
-                string manifest = null;
                 using (Stream stream = part.GetStream(FileMode.Open, FileAccess.Read))
                 {
                     using (StreamReader reader = new StreamReader(stream))
                     {
-                        manifest = reader.ReadToEnd();
+                        string manifest = reader.ReadToEnd();
 
                         int index = manifest.IndexOf("ProductID=\"");
                         if (index > -1)

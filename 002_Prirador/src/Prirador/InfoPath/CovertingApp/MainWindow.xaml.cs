@@ -228,8 +228,7 @@ namespace Prirador.InfoPath.CovertingApp
                 }
                 else
                 {
-                    var oldMessage = txbLog.Text;
-                    txbLog.Text = oldMessage.Insert(0, formatedMessage);
+                    txbLog.Text = txbLog.Text.Insert(0, formatedMessage);
                 }
             }
         }

@@ -103,7 +103,6 @@ namespace Prirador.InfoPath.CovertingApp.Converting
             try
             {
                 CabHelper.DecompressCabinet(path, destDirectory);
-                string outputPath = Path.Combine(Path.GetTempPath(), string.Format("{0}.xsn", Guid.NewGuid()));
                 ProcessTemplateManifest(Path.Combine(destDirectory, "manifest.xsf"),
                     formName, path);
                 ProcessTemplateXML(Path.Combine(destDirectory, "template.xml"), formName);
@@ -210,8 +209,6 @@ namespace Prirador.InfoPath.CovertingApp.Converting
 
             FileInformation fileInfo = Microsoft.SharePoint.Client.File.OpenBinaryDirect(ctx, uri.LocalPath);
 
-            string response = string.Empty;
-
             using (ctx)
             using (fileInfo.Stream)
             using (MemoryStream tempStream = new MemoryStream())
@@ -235,10 +232,8 @@ namespace Prirador.InfoPath.CovertingApp.Converting
                 {
                     result = result.Remove(0, preamble.Length);
                 }
-                response = result;
-
+                return result;
             }
-            return response;
 
         }
     }
