@@ -9,7 +9,7 @@ namespace Prirador.InfoPath.CovertingApp {
     /// Interaction logic for ConfigWindow.xaml
     /// </summary>
     public partial class ConfigWindow : Window {
-        #region StrongName
+        #region ConnectData
 
         internal string Login {
             get { return this.txbLogin.Text.Trim(); }

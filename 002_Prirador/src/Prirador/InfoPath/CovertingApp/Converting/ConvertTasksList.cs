@@ -13,7 +13,7 @@ namespace Prirador.InfoPath.CovertingApp.Converting
         private const string TasksListName = "Prirador Converting List";
         private const string SourceFieldName = "SourceURL";
         private const string DestinationFieldName = "DestinationURL";
-        private const string AddinInfoFieldName = "AdditionalInfo";
+        private const string AdditionalInfoFieldName = "AdditionalInfo";
         private const string LogInfoFieldName = "LogInfo";
 
         #endregion
@@ -39,7 +39,7 @@ namespace Prirador.InfoPath.CovertingApp.Converting
 
             CamlQuery camlQuery = new CamlQuery();
             camlQuery.ViewXml = string.Format("<View><ViewFields><FieldRef Name='{0}'/><FieldRef Name='{1}' /><FieldRef Name='{2}' /><FieldRef Name='{3}' /><FieldRef Name='ID' /></ViewFields></View>",
-                                                                                    SourceFieldName,     DestinationFieldName,    AddinInfoFieldName,      LogInfoFieldName);
+                                                                                    SourceFieldName,     DestinationFieldName,    AdditionalInfoFieldName, LogInfoFieldName);
             
             var collection = list.GetItems(camlQuery);
 
@@ -52,7 +52,7 @@ namespace Prirador.InfoPath.CovertingApp.Converting
                     ConvertTask task = new ConvertTask(context.Credentials);
                     task.SourceURL = item.FieldValues[SourceFieldName] != null ? item.FieldValues[SourceFieldName].ToString() : string.Empty;
                     task.DestinationURL = item.FieldValues[DestinationFieldName] != null ? item.FieldValues[DestinationFieldName].ToString() : string.Empty;
-                    task.ViewName = item.FieldValues[AddinInfoFieldName]!= null ? item.FieldValues[AddinInfoFieldName].ToString() : string.Empty;
+                    task.ViewName = item.FieldValues[AdditionalInfoFieldName]!= null ? item.FieldValues[AdditionalInfoFieldName].ToString() : string.Empty;
                     task.ID = item.Id;
                     task.LogInfo = item.FieldValues[LogInfoFieldName] != null ? item.FieldValues[LogInfoFieldName].ToString() : string.Empty;
 
